@@ -16,7 +16,6 @@ public static class Player
 	public static GameServer Server;
 	public static TextWriter Out = Console.Out;
 	static GameObject pressed;
-	static bool sceneLoaded;
 
 	/// <summary>Starts a fresh server stand-in and session, then opens the first scene with Init.</summary>
 	public static void Start(string scene)
@@ -33,10 +32,10 @@ public static class Player
 		}
 		LoadSession(Path.Combine(AppContext.BaseDirectory, "session.json"));
 		Engine.Clear();
-		Engine.SceneBuilder = name => { Out.WriteLine("scene: " + name); Build(name); sceneLoaded = true; };
+		Engine.SceneBuilder = name => { Out.WriteLine("scene: " + name); Build(name); };
 		Build(scene);
 		new GameObject("Init").AddComponent<Init>();
-		Engine.Frame();
+		Step();
 	}
 
 	/// <summary>The sign-in stand-in's answer: each top-level key names a static field of Global or AppData.</summary>
@@ -79,7 +78,7 @@ public static class Player
 	static void Fill(Component script, bool nest)
 	{
 		GameObject panel = null;
-		foreach (FieldInfo f in script.GetType().GetFields().Where(f => f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
+		foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
 		{
 			GameObject go = f.FieldType == typeof(Button) ? MakeButton(f.Name) : new GameObject(f.Name);
 			f.SetValue(script, f.FieldType == typeof(GameObject) ? go : go.GetComponent<Button>() ?? (object)go.AddComponent(f.FieldType));
@@ -102,19 +101,24 @@ public static class Player
 		return go;
 	}
 
+	/// <summary>Two frames, so that a scene asked for loads and starts, then more while the scripts wait for the server.</summary>
 	static void Step()
 	{
 		Engine.Frame();
-		if (sceneLoaded)
+		Engine.Frame();
+		for (int i = 0; i < 100 && Engine.Loading; i++)
 		{
-			sceneLoaded = false;
 			Engine.Frame();
 		}
 	}
 
+	/// <summary>"MemItem#1" is the second active object of that name.</summary>
 	static GameObject Find(string name)
 	{
-		return GameObject.Find(name) ?? throw new ArgumentException("no active object named " + name);
+		string[] parts = name.Split('#');
+		GameObject[] found = Engine.Objects.Where(o => o.name == parts[0] && o.activeInHierarchy).ToArray();
+		int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
+		return index < found.Length ? found[index] : throw new ArgumentException("no active object named " + name);
 	}
 
 	static FieldInfo Field(string path, out object owner)
@@ -156,11 +160,14 @@ public static class Player
 					Step();
 					break;
 				case "key":
-					Input.inputString = w[1];
-					Input.anyKey = Input.anyKeyDown = true;
-					Engine.Frame();
-					Input.inputString = "";
-					Input.anyKey = Input.anyKeyDown = false;
+					foreach (char letter in w[1])
+					{
+						Input.inputString = letter.ToString();
+						Input.anyKey = Input.anyKeyDown = true;
+						Engine.Frame();
+						Input.inputString = "";
+						Input.anyKey = Input.anyKeyDown = false;
+					}
 					Step();
 					break;
 				case "wait":
@@ -225,7 +232,7 @@ public static class Player
 		go.GetComponent<Toggle>().isOn = true;
 	}
 
-	/// <summary>What main does before it opens study: a lesson not begun goes into box 2, its words not complete are to study.</summary>
+	/// <summary>What main does before it opens study: a lesson not begun goes into box 2, its words not complete are to study, the first two words' audio is fetched.</summary>
 	static void OpenLesson(int lessonId)
 	{
 		AppData.LessonInfo lesson = AppData.GetLessonById(lessonId);
@@ -243,6 +250,10 @@ public static class Player
 			}
 		}
 		WordSort.InitWord(lesson, Global.User.TrueMemoryEngine);
+		Sound.WordIdQueue.Clear();
+		Sound.WordIdQueue.AddRange(AppData.StudyWordList);
+		new GameObject("main").AddComponent<MonoBehaviour>().StartCoroutine(Sound.DownNetAudio(true));
+		Step();
 		Out.WriteLine("lesson " + lessonId + ": box " + lesson.BoxId + ", " + AppData.StudyWordList.Count + " words to study");
 	}
 
@@ -318,7 +329,7 @@ public static class Player
 			}
 			if (image != null && image.fillAmount != 1f)
 			{
-				Out.WriteLine(name + " [fill]: " + image.fillAmount.ToString("0.00"));
+				Out.WriteLine(name + " [fill]: " + image.fillAmount.ToString("0.00") + " " + image.color);
 			}
 		}
 	}

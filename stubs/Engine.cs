@@ -18,6 +18,8 @@ namespace UnityEngine
 		/// <summary>Builds the scene that the scripts ask for; the host sets it.</summary>
 		public static Action<string> SceneBuilder;
 		public static bool QuitRequested { get { return quitRequested; } }
+		/// <summary>A coroutine waits for a request or for another coroutine.</summary>
+		public static bool Loading { get { return coroutines.Any(c => !c.done && (c.waitFor is WWW || c.waitFor is Coroutine)); } }
 		public static IEnumerable<GameObject> Objects { get { return objects.ToList(); } }
 
 		internal static void LoadScene(string name) { pendingScene = name; }
