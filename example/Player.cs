@@ -2,6 +2,7 @@
 // loads the signed-in session, builds each scene from its script, runs frames and carries out typed commands.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -16,6 +17,13 @@ public static class Player
 	public static GameServer Server;
 	public static TextWriter Out = Console.Out;
 	static GameObject pressed;
+	/// <summary>The objects a scene starts with hidden, that its script shows when they are wanted.</summary>
+	static Dictionary<string, string[]> Hidden = new Dictionary<string, string[]>
+	{
+		{ "examword", new[] { "bPass" } },
+		{ "exam", new[] { "pRecordList" } },
+		{ "study", new[] { "pInfo", "pBack", "pMemShowU", "pMemCover", "pMenuCover" } },
+	};
 
 	/// <summary>Starts a fresh server stand-in and session, then opens the first scene with Init.</summary>
 	public static void Start(string scene)
@@ -60,6 +68,10 @@ public static class Player
 		Fill(new GameObject(scene).AddComponent(script), false);
 		Fill(new GameObject("ModalPanel").AddComponent<ModalPanel>(), true);
 		Fill(new GameObject("ModalWaitting").AddComponent<ModalWaitting>(), true);
+		foreach (string name in Hidden.GetValueOrDefault(scene, new string[0]))
+		{
+			GameObject.Find(name).SetActive(false);
+		}
 		if (scene == "quit")
 		{
 			new GameObject("EndAudio").AddComponent<AudioSource>();
