@@ -25,7 +25,7 @@ public static class Player
 		{ "study", new[] { "pInfo", "pBack", "pMemShowU", "pMemCover", "pMenuCover" } },
 	};
 
-	/// <summary>Starts a fresh server stand-in and session, then opens the first scene with Init.</summary>
+	/// <summary>Starts a fresh server stand-in and session, then opens the first scene with Init (study on the current book's first lesson).</summary>
 	public static void Start(string scene)
 	{
 		Server?.Dispose();
@@ -41,6 +41,10 @@ public static class Player
 		LoadSession(Path.Combine(AppContext.BaseDirectory, "session.json"));
 		Engine.Clear();
 		Engine.SceneBuilder = name => { Out.WriteLine("scene: " + name); Build(name); };
+		if (scene == "study")
+		{
+			OpenLesson(AppData.LessonList.First(l => l.BookId == Global.User.CurrentBookId).LessonId);
+		}
 		Build(scene);
 		new GameObject("Init").AddComponent<Init>();
 		Step();

@@ -34,7 +34,7 @@ namespace UnityEngine
 			return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
 		}
 
-		/// <summary>Calls a message such as Update or OnApplicationPause on every active script that has it; an IEnumerator result runs as a coroutine.</summary>
+		/// <summary>Calls a message such as Update or OnApplicationPause on every active script that has it; an IEnumerator result runs as a coroutine. An exception is logged and the frame goes on, as in Unity.</summary>
 		public static void SendMessage(string message, params object[] args)
 		{
 			foreach (MonoBehaviour b in Behaviours().Where(b => b.started))
@@ -48,7 +48,16 @@ namespace UnityEngine
 			MethodInfo m = Method(b.GetType(), message);
 			if (m != null && m.GetParameters().Length == args.Length && b.gameObject.activeInHierarchy)
 			{
-				object result = m.Invoke(b, args);
+				object result;
+				try
+				{
+					result = m.Invoke(b, args);
+				}
+				catch (TargetInvocationException e)
+				{
+					Debug.Log("Exception in " + b.GetType() + "." + message + ": " + e.InnerException);
+					return;
+				}
 				if (result is IEnumerator routine)
 				{
 					b.StartCoroutine(routine);
@@ -155,7 +164,18 @@ namespace UnityEngine
 			while (!c.done)
 			{
 				IEnumerator top = c.stack.Peek();
-				if (!top.MoveNext())
+				bool more;
+				try
+				{
+					more = top.MoveNext();
+				}
+				catch (Exception e)
+				{
+					Debug.Log("Exception in a coroutine of " + c.owner.GetType() + ": " + e);
+					c.done = true;
+					return;
+				}
+				if (!more)
 				{
 					c.stack.Pop();
 					c.done = c.done || c.stack.Count == 0;
