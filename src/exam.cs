@@ -150,9 +150,9 @@ public class exam : MonoBehaviour
                 }
             }
         }
-        // Lesson rows are placed by AddRecord at the same 220 pitch, but the content height here
-        // uses 200 per record.
-        vRecord.GetComponent<RectTransform>().sizeDelta = new Vector2(vRecord.GetComponent<RectTransform>().sizeDelta.x, LessonRecordList.Count * 200);
+        // Lesson rows are placed by AddRecord at the same 220 pitch, so the content height uses
+        // 220 per record.
+        vRecord.GetComponent<RectTransform>().sizeDelta = new Vector2(vRecord.GetComponent<RectTransform>().sizeDelta.x, LessonRecordList.Count * 220);
         pRecordList.SetActive(true);
     }
 

@@ -172,5 +172,9 @@ public class ServerJobTests
 		Assert.Contains("scene: examword", Run.More("click item1", "click bLessonStart"));
 		Assert.Equal(2, AppData.TestLessonId);
 		Assert.Equal(1, AppData.TestKind);
+		Run.More("key a", "wait 200", "key a", "set AppData.TestKind 1", "load exam", "click item1", "click bLessonStart", "key a", "wait 200", "key a");
+		Run.More("set AppData.TestKind 1", "load exam", "click item1", "click bLessonList");
+		Assert.Equal(2, GameObject.FindGameObjectsWithTag("RecordItem").Length);
+		Assert.Equal(440, Run.Find("vRecord").GetComponent<RectTransform>().sizeDelta.y);
 	}
 }
