@@ -245,7 +245,9 @@ public static class Player
 			button.onClick.Invoke();
 			return;
 		}
-		go.GetComponent<Toggle>().isOn = true;
+		// A tap flips a toggle; one in a ToggleGroup only switches on.
+		Toggle toggle = go.GetComponent<Toggle>();
+		toggle.isOn = toggle.group != null || !toggle.isOn;
 	}
 
 	/// <summary>What main does before it opens study: a lesson not begun goes into box 2, its words not complete are to study, the first two words' audio is fetched.</summary>

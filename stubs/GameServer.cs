@@ -24,7 +24,8 @@ public class GameServer : IDisposable
 	readonly Dictionary<string, UserStore> users = new Dictionary<string, UserStore>();
 	readonly Dictionary<string, int> memUsed = new Dictionary<string, int>();
 	readonly Dictionary<string, JsonObject> ownMems = new Dictionary<string, JsonObject>();
-	int nextLogId = 1;
+	// Record ids, kept clear of the mnemonic type codes 1-4 that study.cs reads in UseMemId and of the session's mnemonic ids.
+	int nextLogId = 10001;
 
 	/// <summary>The address the pages are served at, ending in '/'.</summary>
 	public readonly string Url;

@@ -193,15 +193,17 @@ public class StudyTests
 		Assert.Equal(13, AppData.GetWordById(1001).MemList.First(m => m.Id == 501).Used);
 		Assert.Equal(501, Global.User.CurrentLesson.WordList[0].MemId);
 
-		Run.More("wait 2.5", "click bYes", "click bMem", "wait 1", "click Add");
+		Open(2);
+		Run.More("wait 2.5", "click bYes", "click bMem", "wait 1", "click Add", "click toMemU");
 		Assert.True(Shown("pMemShowU"));
 		Assert.DoesNotContain("PostMem", Run.More("type iMemU   ", "click bUPost"));
-		Run.Find("toMemU").GetComponent<Toggle>().isOn = false;
-		Assert.Contains("PostMem return: {\"error\":0,\"log_id\":\"1\"}", Run.More("type iMemU 书本 book", "click bUPost"));
+		Assert.Contains("PostMem return: {\"error\":0,\"log_id\":", Run.More("type iMemU 书桌 desk", "click bUPost"));
 		AppData.Mnemonic mine = AppData.FindMemPostByCurrentUser();
-		Assert.Equal(new object[] { 1, "书本 book", false }, new object[] { mine.Id, mine.Context, mine.IsShared });
+		Assert.Equal(new object[] { mine.Id, "书桌 desk", false }, new object[] { AppData.CurrentWord.UseMemId, mine.Context, mine.IsShared });
 		Assert.Equal("您的助记法:", Run.Text("tMemTitle"));
 		Assert.False(Shown("pMemShowU"));
+		Run.More("click Edit");
+		Assert.False(Run.Find("toMemU").GetComponent<Toggle>().isOn);
 	}
 
 	[Fact]
