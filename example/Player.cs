@@ -38,6 +38,7 @@ public static class Player
 		{
 			Directory.Delete(Application.persistentDataPath, true);
 		}
+		Directory.CreateDirectory(Application.persistentDataPath);
 		LoadSession(Path.Combine(AppContext.BaseDirectory, "session.json"));
 		Engine.Clear();
 		Engine.SceneBuilder = name => { Out.WriteLine("scene: " + name); Build(name); };

@@ -103,22 +103,26 @@ public class Sound {
 
 			url = Sound.GetWordPath(w.Word);
 			WWW www;
-			if(!File.Exists(Application.persistentDataPath + url)){
-				// CreatFile writes to this shared static field, so it must be set before each
-				// download and before CreatFile runs.
-				file = new FileInfo(Application.persistentDataPath + url);
-				www = new WWW(Global.VoiceServer + url);
-				yield return www;
-				if (www.isDone == true) {
-					Sound.CreatFile(www.bytes);
+			// A word with no path (not in WordIdList) gets no word audio; its sentences still do.
+			if (url != "") {
+				if(!File.Exists(Application.persistentDataPath + url)){
+					// CreatFile writes to this shared static field, so it must be set before each
+					// download and before CreatFile runs.
+					file = new FileInfo(Application.persistentDataPath + url);
+					www = new WWW(Global.VoiceServer + url);
+					yield return www;
+					if (www.isDone == true && string.IsNullOrEmpty(www.error)) {
+						Sound.CreatFile(www.bytes);
+					}
+				} else {
+					www = new WWW("file:///" + Application.persistentDataPath + url);
+					yield return www;
 				}
-			} else {
-				www = new WWW("file:///" + Application.persistentDataPath + url);
-				yield return www;
+				// The path and clip are recorded even when the download failed; only a failed
+				// download is not cached.
+				w.WordMp3 = Application.persistentDataPath + url;
+				w.WordAudio = www.GetAudioClip();
 			}
-			// The path and clip are recorded even when the download returned no data.
-			w.WordMp3 = Application.persistentDataPath + url;
-			w.WordAudio = www.GetAudioClip();
 
 			// At most the first two example sentences get audio; later ones are ignored.
 			if (w.SenList.Count > 0) {
@@ -127,7 +131,7 @@ public class Sound {
 					file = new FileInfo(Application.persistentDataPath + url);
 					www = new WWW(Global.VoiceServer + url);
 					yield return www;
-					if (www.isDone == true) {
+					if (www.isDone == true && string.IsNullOrEmpty(www.error)) {
 						Sound.CreatFile(www.bytes);
 					}
 				} else {
@@ -144,7 +148,7 @@ public class Sound {
 					file = new FileInfo(Application.persistentDataPath + url);
 					www = new WWW(Global.VoiceServer + url);
 					yield return www;
-					if (www.isDone == true) {
+					if (www.isDone == true && string.IsNullOrEmpty(www.error)) {
 						Sound.CreatFile(www.bytes);
 					}
 				} else {
@@ -181,8 +185,7 @@ public class Sound {
 				}
 			}
 
-			// An unknown word returns an empty path, so callers end up working with
-			// persistentDataPath alone.
+			// An unknown word returns an empty path, which DownNetAudio skips.
 			if (wordId == 0) {
 				return "";
 			}

@@ -86,13 +86,12 @@ public class book : MonoBehaviour {
 		dLexicon.ClearOptions();
 		dLexicon.AddOptions(data);
         dLexicon.onValueChanged.AddListener(OnLexiconChange);
-        // A stored lexicon id of 0 means none was chosen yet, so the free level (id 3) is used.
-        if (tmpLexiconId==0)
+        // A stored lexicon id of 0 means none was chosen yet, and one no longer enabled for this
+        // user has no option, so the free level (id 3) is used for both.
+        if (tmpLexiconId==0 || !LexiconList.Contains(tmpLexiconId))
         {
             tmpLexiconId = 3;
         }
-		// IndexOf returns -1 when the saved lexicon is not enabled for this user, so the dropdown
-		// gets no valid selection from that value.
 		dLexicon.value=LexiconList.IndexOf(tmpLexiconId);
         // Setting dLexicon.value to 0 when it is already 0 does not fire onValueChanged, so the
         // free level's list is filled here by hand.
@@ -150,10 +149,13 @@ public class book : MonoBehaviour {
 			// tmpBookList.
 			AddItem(i,"item"+i,tmpBookList[i].BookName,tmpBookList[i].BookId);
 		}
-		// This throws when the level has no permitted book and the current book is not in it,
-		// because the list is then empty.
-		AppData.BookInfo tmpb1=tmpBookList[0];
-		tmpBookId=tmpb1.BookId;
+		// A level with no book to show selects none, so OK keeps the current book.
+		tmpBookId=Global.User.CurrentBookId;
+		if(tmpBookList.Count>0)
+		{
+			AppData.BookInfo tmpb1=tmpBookList[0];
+			tmpBookId=tmpb1.BookId;
+		}
 		Global.Log("lexicon: "+tmpLexiconId+"  bookId:"+tmpBookId);
 		
 	}
@@ -435,20 +437,17 @@ public class book : MonoBehaviour {
         
     }
 	/// <summary>
-	/// The chosen level and book are written to the user before the request, so they stay set even
-	/// when the load fails.
+	/// The chosen level and book are written to the user once the reply has come. A failed load
+	/// leaves the previous level, book, lesson and boxes in place and closes the waiting panel.
 	/// </summary>
 	IEnumerator LoadAndQuit()
 	{
-		Global.User.CurrentLexiconId=tmpLexiconId;
-		Global.User.CurrentBookId=tmpBookId;
-		AppData.LessonInBox.Clear();
 		string url=Global.Server+"userstudy.php";
 		JSONStr json=new JSONStr();
 		json.Add("act","load");
 		json.Add("id",Global.User.UserId.ToString());
 		json.Add("pwd",Global.User.PassWord);
-		json.Add("book",Global.User.CurrentBookId.ToString());
+		json.Add("book",tmpBookId.ToString());
 		json.Add("major_ver",Global.MajorVer.ToString());
 		json.Add("minor_ver",Global.MinorVer.ToString());
 		json.Add("revision_ver",Global.RevisionVer.ToString());
@@ -456,20 +455,33 @@ public class book : MonoBehaviour {
 		Global.Log("LoadAndQuit:"+url);
 		WWW w =AppData.POST(url,json);
 		yield return w;
-		// On a network error the coroutine stops and the waiting panel stays open, so the screen
-		// stays on this view.
+		// On a network error the coroutine stops and the waiting panel closes, so the user stays
+		// on this view to choose again.
 		if (!string.IsNullOrEmpty(w.error))
 		{
+			modalWaitting.ClosePanel();
 			yield break;
 		}
 		
+		int oldLexiconId=Global.User.CurrentLexiconId;
+		int oldBookId=Global.User.CurrentBookId;
+		AppData.LessonInfo oldLesson=Global.User.CurrentLesson;
+		List<AppData.LessonInfo> oldLessonInBox=new List<AppData.LessonInfo>(AppData.LessonInBox);
+		Global.User.CurrentLexiconId=tmpLexiconId;
+		Global.User.CurrentBookId=tmpBookId;
+		AppData.LessonInBox.Clear();
 		Global.Log("LoadAndQuit Return:"+w.text);
 		// The current lesson is cleared before parsing, because it belonged to the previous book.
 		Global.User.CurrentLesson=null;
 		// A result of -1 from the record parser aborts here, before sorting and opening the main
-		// scene.
+		// scene, and puts the previous choice back.
 		if(Global.LoadBookRecord(w.text)==-1)
 		{
+			Global.User.CurrentLexiconId=oldLexiconId;
+			Global.User.CurrentBookId=oldBookId;
+			Global.User.CurrentLesson=oldLesson;
+			AppData.LessonInBox.AddRange(oldLessonInBox);
+			modalWaitting.ClosePanel();
 			yield break;
 		}
 		

@@ -820,6 +820,8 @@ public class examword : MonoBehaviour
 	
 	private IEnumerator SaveExam()
 	{
+		// Update stops here, so further taps on the end page do not save again.
+		IsPause = -1;
 		pQuit.SetActive(false);
 		StartCountExamSec = 0;
 		tIntro.gameObject.SetActive(true);
@@ -891,10 +893,12 @@ public class examword : MonoBehaviour
 			int mServerErrorCode = obQuery["error"].AsInt;
 			if (mServerErrorCode == -1)
 			{
+				Application.LoadLevel("main");
 				yield break;
 			}
 			else if (mServerErrorCode != 0)
 			{ 
+				Application.LoadLevel("main");
 				yield break;
 			}
 
@@ -962,10 +966,12 @@ public class examword : MonoBehaviour
 			int mServerErrorCode = obQuery["error"].AsInt;
 			if (mServerErrorCode == -1)
 			{
+				Application.LoadLevel("main");
 				yield break;
 			}
 			else if (mServerErrorCode != 0)
 			{ 
+				Application.LoadLevel("main");
 				yield break;
 			}
 

@@ -68,11 +68,11 @@ public class quit : MonoBehaviour {
 		Global.Log ("WaitAndQuit Logout:" + logoutUrl);
 
 		WWW wwwLogout = AppData.POST(logoutUrl, logoutPar);
+		yield return wwwLogout;
 		if (!string.IsNullOrEmpty(wwwLogout.error))
 		{
 			Global.Log(wwwLogout.error);				
 		}
-		yield return wwwLogout;
 		Global.Log("User Logout return - " + wwwLogout.text);
 		// An empty reply or a nonzero "error" field is only logged; neither stops the exit steps
 		// below.
@@ -89,7 +89,8 @@ public class quit : MonoBehaviour {
 			yield return new WaitForSeconds (WAIT_BEFORE_QUIT);
 			Global.Log ("===============Application.Quit Logout FROM QUIT.cs===================");
 			Application.Quit ();
-		} else if (Global.IfNeedQuit == 2) {
+		} else {
+			// Flag 0 lands here after the logout: back to login, as the tip says.
 			Global.Log ("===============Application.ReLogin  -NO- Logout FROM QUIT.cs===================");
 			Application.LoadLevel ("login");
 		}

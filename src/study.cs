@@ -716,6 +716,7 @@ public class study : MonoBehaviour
         string wwwServer = Global.Server + "wordmem.php";
         Global.Log("Wordmem:" + wwwServer);
         WWW www = AppData.POST(wwwServer, jStr);
+        SelectMemId = 0;
         yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
@@ -729,7 +730,6 @@ public class study : MonoBehaviour
 
             int accept_nick = node["error"].AsInt;
         }
-        SelectMemId = 0;
     }
 
     /// <summary>
@@ -741,21 +741,25 @@ public class study : MonoBehaviour
     {
         Global.Log("SaveLesson: " + isComplete.ToString());
         WWW www = Global.SaveUserDayStatistic(1);
-        if (!string.IsNullOrEmpty(www.error))
-        {
-            Global.Log(www.error);
-        }
         
         yield return www;
         Global.Log("SaveUserDayStatistic return - " + www.text);
 
         JSONNode node;
 
-        node = JSON.Parse(www.text.Trim());
-
-        if (node["error"].AsInt != 0)
+        // A failed request is only logged, as an error reply is, and the save goes on.
+        if (!string.IsNullOrEmpty(www.error))
         {
-            Global.Log("SaveUserDayStatistic error - " + www.text.Trim());
+            Global.Log(www.error);
+        }
+        else
+        {
+            node = JSON.Parse(www.text.Trim());
+
+            if (node["error"].AsInt != 0)
+            {
+                Global.Log("SaveUserDayStatistic error - " + www.text.Trim());
+            }
         }
 
         if (isComplete == 1)
@@ -771,14 +775,17 @@ public class study : MonoBehaviour
             www = Global.SaveLessonRecord(0, 0);
         }
 
+        yield return www;
+        Global.Log("SaveLessonRecord return - " + www.text);
+
         if (!string.IsNullOrEmpty(www.error))
         {
             Global.Log(www.error);
         }
-        yield return www;
-        Global.Log("SaveLessonRecord return - " + www.text);
-
-        node = JSON.Parse(www.text.Trim());
+        else
+        {
+            node = JSON.Parse(www.text.Trim());
+        }
 
         AppData.LessonInBox.Clear();
 
@@ -1713,6 +1720,7 @@ public class study : MonoBehaviour
 
             tExplain.text = "";
             tWord.text = "";
+            tIpa.text = "";
             tSpell.text = "请正确补全句子里的空白.";
             tSpell.gameObject.SetActive(true);
             fillErrorTimes = 0;
@@ -2090,7 +2098,7 @@ public class study : MonoBehaviour
             }
             tWordRight1.text="本单词出现" + TotalShow.ToString() + "次";
             tWordRight2.text= "正确" + RightShow.ToString() + "次";
-            float tFillWordRate = (float)RightShow / (float)TotalShow;
+            float tFillWordRate = TotalShow == 0 ? 0 : (float)RightShow / (float)TotalShow;
             iWordRight.fillAmount = tFillWordRate;
             tProgress1.text="本课单词总计" + WordCount.ToString() + "个";
             tProgress2.text="已有" + WordComplete.ToString() + "个单词进入下阶段";
@@ -2156,6 +2164,9 @@ public class study : MonoBehaviour
         Global.Log("OnMemNClick destroy : " + objects.Length.ToString());
         foreach (GameObject go in objects)
         {
+            // Destroy waits for the end of the frame; an inactive item is already left out of the
+            // searches below.
+            go.SetActive(false);
             Destroy(go);
         }
 
@@ -2233,6 +2244,8 @@ public class study : MonoBehaviour
             }
         }
 
+        // A pick not yet counted keeps pointing at its mnemonic in the rebuilt list.
+        SelectMemIndexInList = MemNList.FindIndex(m => m.Id == SelectMemId);
         for (int i = 0; i < MemNList.Count; i ++)
         {
             AddItemToMem(i, MemNList[i]);
@@ -2312,7 +2325,7 @@ public class study : MonoBehaviour
             }
             tWordRight1.text = "本单词出现" + TotalShow.ToString() + "次";
             tWordRight2.text = "正确" + RightShow.ToString() + "次";
-            float tFillWordRate = (float)RightShow / (float)TotalShow;
+            float tFillWordRate = TotalShow == 0 ? 0 : (float)RightShow / (float)TotalShow;
             iWordRight.fillAmount = tFillWordRate;
 
             tProgress1.text = "本课单词总计" + WordCount.ToString() + "个";
@@ -2561,8 +2574,8 @@ public class study : MonoBehaviour
         Global.Log("Func StatePoint");
         StudyState = STATE_POINT;
         // A mnemonic picked on the previous word is counted and sent now, while MemNList and
-        // SelectMemIndexInList still belong to that word. AddMem clears SelectMemId only after the
-        // server replies.
+        // SelectMemIndexInList still belong to that word. AddMem clears SelectMemId as it sends
+        // the pick.
         if (SelectMemId != 0)
         {
             MemNList[SelectMemIndexInList].Used++;
@@ -2925,12 +2938,12 @@ public class study : MonoBehaviour
             jStr.Add("is_shared", tIsShared.ToString());
             Global.Log("PostMem :" + strServer);
             WWW www = AppData.POST(strServer, jStr);
+            yield return www;
             if (!string.IsNullOrEmpty(www.error))
             {
                 pMemShowU.SetActive(false);
                 yield break;
             }
-            yield return www;
             Global.Log("PostMem return: " + www.text.Trim());
 
             if (www.text.Trim() == "" || www.text == null)

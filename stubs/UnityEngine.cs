@@ -37,7 +37,6 @@ namespace UnityEngine
 		{
 			if (obj is GameObject go)
 			{
-				go.destroyed = true;
 				Engine.destroyQueue.Add(go);
 			}
 			else if (obj is Component c)
@@ -95,7 +94,6 @@ namespace UnityEngine
 	{
 		internal List<Component> components = new List<Component>();
 		internal JsonElement view;
-		internal bool destroyed;
 		bool active = true;
 		public string tag = "Untagged";
 		public Transform transform;
@@ -116,7 +114,7 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return active; } }
-		public bool activeInHierarchy { get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+		public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 		public void SetActive(bool value) { active = value; }
 
 		public T AddComponent<T>() where T : Component, new()

@@ -36,7 +36,9 @@ public class ServerJobTests
 	public void QuitWithFlagZeroLogsOutThenResumeFindsTheUserSignedOut()
 	{
 		Global.IfNeedQuit = 0;
-		Assert.Contains("User Logout return - {\"error\":0}", Run.Scene("quit", "click bOk"));
+		string output = Run.Scene("quit", "click bOk");
+		Assert.Contains("User Logout return - {\"error\":0}", output);
+		Assert.Contains("scene: login", output);
 		Assert.Contains("scene: quit", Run.More("load data", "resume"));
 		Assert.Equal(2, Global.IfNeedQuit);
 	}
@@ -87,6 +89,27 @@ public class ServerJobTests
 		Assert.Contains("scene: main", Run.Scene("book", "click bOk"));
 		Assert.Contains("scene: main", Run.More("load book", "click item1", "click bCancel"));
 		Assert.Equal(30100, Global.User.CurrentBookId);
+	}
+
+	[Fact]
+	public void BookLevelWithoutBooksOrAFailedLoadKeepsTheCurrentBook()
+	{
+		Run.Scene("data");
+		Global.User.EnablePrimary = 1;
+		Assert.Contains("scene: main", Run.More("load book", "click item1", "select dLexicon 1", "click bOk"));
+		Assert.Equal(new[] { 30100, 3 }, new[] { Global.User.CurrentBookId, Global.User.CurrentLexiconId });
+		AppData.LessonInBox.Add(Global.User.CurrentLesson = AppData.GetLessonById(1));
+		int[] inBox = AppData.LessonInBox.Select(l => l.LessonId).ToArray();
+		Run.More("load book", "click item1");
+		foreach (string server in new[] { "http://127.0.0.1:1/", Player.Server.Url + "x/" })
+		{
+			Global.Server = server;
+			Assert.DoesNotContain("scene:", Run.More("click bOk"));
+			Assert.False(Run.Find("pWaitting").activeInHierarchy);
+			Assert.Equal(new[] { 30100, 3 }, new[] { Global.User.CurrentBookId, Global.User.CurrentLexiconId });
+			Assert.Equal(inBox, AppData.LessonInBox.Select(l => l.LessonId));
+			Assert.Equal(1, Global.User.CurrentLesson.LessonId);
+		}
 	}
 
 	[Fact]

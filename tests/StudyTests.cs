@@ -141,6 +141,9 @@ public class StudyTests
 		output = Run.More("click bReview");
 		Assert.Contains("scene: main", output);
 		Assert.DoesNotContain("SaveLesson", output);
+		Run.More("lesson 1", "load study");
+		Global.Server = "http://127.0.0.1:1/";
+		Assert.Contains("scene: main", Run.More("wait 2.5", "click bYes", "click bBack", "click bBackYes"));
 	}
 
 	[Theory]
@@ -187,7 +190,7 @@ public class StudyTests
 		Assert.Equal(new[] { "采纳数: 30", "采纳数: 12", "采纳数: 2", "采纳数: 4", "add" }, rows);
 		Run.More("click MemItem#1");
 		Assert.Equal("谐音：阿婆", Run.Text("tMemTip"));
-		Run.More("click bMem", "wait 1");
+		Run.More("click bMem", "wait 1", "click bMem", "wait 1", "click bMem", "wait 1");
 		Assert.Equal(501, AppData.CurrentWord.UseMemId);
 		Assert.Contains("Wordmem adduse ret: {\"error\":0,\"used\":1}", Run.More("click bRight"));
 		Assert.Equal(13, AppData.GetWordById(1001).MemList.First(m => m.Id == 501).Used);

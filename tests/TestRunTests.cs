@@ -32,6 +32,7 @@ public class TestRunTests
 	public void BookTestScoresRightWrongAndTimeoutThenSaves()
 	{
 		Run.Scene("data");
+		AppData.BookTestList.Clear();
 		Open(3);
 		Assert.StartsWith("程序将对您进行一次测试", Run.Text("tIntro"));
 		Run.More("key a");
@@ -56,6 +57,24 @@ public class TestRunTests
 		Run.More("load exam");
 		Assert.StartsWith("首次测试 ", Run.Text("tBook1"));
 		Assert.EndsWith(" 分数 33", Run.Text("tBook1"));
+	}
+
+	[Fact]
+	public void EndPageSavesOnceAndARefusedSaveStillGoesToMain()
+	{
+		Run.Scene("data");
+		Open(1);
+		string output = Run.More("key a", "wait 16", "wait 3", "key aa");
+		Assert.Single(output.Split('\n'), l => l.Contains("SaveExamBook:"));
+		Assert.Contains("scene: main", output);
+		Open(1);
+		Run.More("key a", "wait 16", "wait 3");
+		Global.Server = Player.Server.Url + "x/";
+		Assert.Contains("scene: main", Run.More("key a"));
+		AppData.TestKind = 1;
+		AppData.TestLessonId = 1;
+		Run.More("load examword", "key a", "wait 60");
+		Assert.Contains("scene: main", Run.More("key a"));
 	}
 
 	[Fact]
@@ -92,6 +111,23 @@ public class TestRunTests
 		Global.User.EnableVoiceSlow = 1;
 		Assert.Equal("/mp3/slow/kate/sen/123/12345.mp3", Sound.GetSenPath(12345));
 		Global.User.EnableVoiceSlow = 0;
+	}
+
+	[Fact]
+	public void AWordWithoutPathOrAFailedDownloadIsNotCached()
+	{
+		Run.Scene("data");
+		string cache = Application.persistentDataPath + "/mp3/normal/kate/";
+		AppData.WordIdList.RemoveAll(w => w.Word == "apple");
+		Sound.IsDownComplete = false;
+		Run.More("lesson 1");
+		Assert.True(Sound.IsDownComplete);
+		Assert.Null(AppData.GetWordById(1001).WordAudio);
+		Assert.True(File.Exists(cache + "sen/100/10010.mp3"));
+		Global.VoiceServer = "http://127.0.0.1:1";
+		Run.More("lesson 2");
+		Assert.False(File.Exists(cache + "word/010/1004.mp3"));
+		Assert.False(File.Exists(cache + "sen/100/10040.mp3"));
 	}
 
 	[Fact]
