@@ -127,8 +127,7 @@ public class study : MonoBehaviour
     List<AppData.Mnemonic> MemNList = new List<AppData.Mnemonic>();
 
     /// <summary>
-    /// StudyState holds one of the STATE_ constants. OnClick tests 7 and 8 as literals for
-    /// STATE_GUESS and STATE_FILL, so those numbers must not change.
+    /// StudyState holds one of the STATE_ constants.
     /// </summary>
     int StudyState=0;
     const int STATE_POINT = 1;
@@ -435,7 +434,7 @@ public class study : MonoBehaviour
         }
         else if (bName == "c")
         {
-            if (StudyState == 7)
+            if (StudyState == STATE_GUESS)
             {
                 PlaySound(0);
             }
@@ -462,7 +461,7 @@ public class study : MonoBehaviour
         }
         else if (bName == "soundword")
         {
-            if (StudyState == 8)//fill in sentence
+            if (StudyState == STATE_FILL)//fill in sentence
             {
                 if (selectEngId == -1)
                 {
@@ -477,7 +476,7 @@ public class study : MonoBehaviour
                     PlaySound(selectEngId + 1);
                 }
             }
-            else if (StudyState == 7)//guess word
+            else if (StudyState == STATE_GUESS)//guess word
             {
                 //nothing to sound
             }
