@@ -153,8 +153,7 @@ public class book : MonoBehaviour {
 		tmpBookId=Global.User.CurrentBookId;
 		if(tmpBookList.Count>0)
 		{
-			AppData.BookInfo tmpb1=tmpBookList[0];
-			tmpBookId=tmpb1.BookId;
+			tmpBookId=tmpBookList[0].BookId;
 		}
 		Global.Log("lexicon: "+tmpLexiconId+"  bookId:"+tmpBookId);
 		

@@ -172,7 +172,7 @@ public class exam : MonoBehaviour
         // The ratio of right to total drives both the displayed percentage and the bar fill. For
         // example, 18 right of 30 gives 0.6, shown as 60 and drawn with the green pair because 0.6
         // is not below 0.6.
-        float itmp = (float)right / (float)number;
+        float itmp = (float)right / number;
         double dzs = System.Math.Round(itmp * 100, 0);
         go.GetComponentsInChildren<Text>()[2].text = dzs.ToString();
 
@@ -512,7 +512,7 @@ public class exam : MonoBehaviour
 
         foreach (AppData.BookTestInfo item in BookRecordList)
         {
-            double dzs = ((double)(item.word_right + item.explain_right + item.listen_right) / (double)(item.word_num + item.explain_num + item.listen_num)) * 100;
+            double dzs = ((double)(item.word_right + item.explain_right + item.listen_right) / (item.word_num + item.explain_num + item.listen_num)) * 100;
             dzs = System.Math.Round(dzs, 0);
             // test_id 0 is shown as the first test. The record whose test_id equals Count - 1 is
             // shown as the latest, and it overwrites the permission text set above.
@@ -818,7 +818,7 @@ public class exam : MonoBehaviour
 
         foreach (AppData.LessonTestInfo item in LessonRecordList)
         {
-            double dzs = ((double)(item.word_right + item.explain_right + item.listen_right) / (double)(item.word_num + item.explain_num + item.listen_num)) * 100;
+            double dzs = ((double)(item.word_right + item.explain_right + item.listen_right) / (item.word_num + item.explain_num + item.listen_num)) * 100;
             dzs = System.Math.Round(dzs, 0);
             // First and latest lines follow the same test_id rules as the book tab. There is no
             // permission limit on lesson tests.

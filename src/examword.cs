@@ -150,7 +150,7 @@ public class examword : MonoBehaviour
 
 		// fixDevice is the screen aspect divided by 720/1280. A 1920x1080 screen gives 1920 /
 		// (1080 * 0.5625) ≈ 3.16, times 1.34 is about 4.23.
-		float fixDevice =(float)Screen.width / ((float)Screen.height * ((float)height / (float)width));
+		float fixDevice =Screen.width / (Screen.height * (height / width));
 		float finalScale = fixDevice*fBaseRate;
 		Vector3 scale = new Vector3(finalScale, finalScale, 1);
 
@@ -587,7 +587,7 @@ public class examword : MonoBehaviour
 			int num = WordNum + ExplainNum + ListenNum;
 			int right = WordRight + ExplainRight + ListenRight;
 			// 24 right of 30 gives 0.8, shown as a percentage with one decimal, 80.0%.
-			float rate =(float)right /(float)num;
+			float rate =(float)right /num;
 			tIntro.text = "总计测试单词数量为：" + num + "个\n其中正确数量为：" + right + "个\n正确率为：" + rate.ToString("P1")+"\n点击屏幕结束测试";
 		}
 		else if (PageList[PageId].PageMode == MODE_RESULT)
@@ -669,7 +669,7 @@ public class examword : MonoBehaviour
 			
 			tCount.text = "题目 - " + tempW + "/" + TestWordList.Count;
 			// Question 3 of 30 fills the bar to 0.1.
-			iCount.fillAmount = (float)1 * tempW / TestWordList.Count;
+			iCount.fillAmount = (float)tempW / TestWordList.Count;
 			pCount.gameObject.SetActive(true);
 
 
@@ -747,8 +747,7 @@ public class examword : MonoBehaviour
 	{
 		var rnd = new System.Random();
 		
-		List<int> ret= list.OrderBy(key => rnd.Next()).ToList();
-		return ret;
+		return list.OrderBy(key => rnd.Next()).ToList();
 	}
 
 	private bool FindWordInAllList(int wordId)
@@ -1235,7 +1234,7 @@ public class examword : MonoBehaviour
 			{
 				// The second character carries the key: "ka" gives 97, 'a'. Upper-case codes 65 to
 				// 90 are shifted by 32 to lower case; anything outside 97 to 122 is ignored.
-				int c = (int)bName[1];//读取按钮ID，注意，使用数组用法而不是SubString，后者会产生碎片内存
+				int c = bName[1];//读取按钮ID，注意，使用数组用法而不是SubString，后者会产生碎片内存
 				if ((64 < c) && (c < 91))//大写字母
 				{
 					c = c + 32;//变小写

@@ -228,7 +228,7 @@ public class study : MonoBehaviour
 
     void Start()
     {
-        int poolId = AndroidNativeAudio.makePool(16);
+        AndroidNativeAudio.makePool(16);
         KeySoundFileId = AndroidNativeAudio.load("keydown.mp3", false,null);
 
         Global.Log("Study Start func begin - Time : " + Time.time.ToString());
@@ -519,7 +519,7 @@ public class study : MonoBehaviour
             // Any two-character name lands here, so no other OnClick name may be two characters
             // long. Hardware keys arrive as "k" + Input.inputString, so a frame that delivers
             // several characters is longer than two and is dropped.
-            int keyCode = (int)bName[1];
+            int keyCode = bName[1];
             Global.Log("OnClick Studystate " + StudyState.ToString() + " press board key is not null" + keyCode.ToString());
 
             // 65..90 is 'A'..'Z'. Adding 32 gives the lower-case code, so on-screen and hardware
@@ -1213,7 +1213,7 @@ public class study : MonoBehaviour
                     Global.UserStatus.AssistantTiredTimes = 0;
                 }
             }
-            else if (((double)Global.UserStatus.AssistantErrorTimesInLoop / (double)Global.UserStatus.AssistantTotalTimesInLoop) > 0.6)
+            else if (((double)Global.UserStatus.AssistantErrorTimesInLoop / Global.UserStatus.AssistantTotalTimesInLoop) > 0.6)
             {
                 if (Global.UserStatus.AssistantTiredShortTimes == 0)
                 {
@@ -2097,14 +2097,12 @@ public class study : MonoBehaviour
             }
             tWordRight1.text="本单词出现" + TotalShow.ToString() + "次";
             tWordRight2.text= "正确" + RightShow.ToString() + "次";
-            float tFillWordRate = TotalShow == 0 ? 0 : (float)RightShow / (float)TotalShow;
-            iWordRight.fillAmount = tFillWordRate;
+            iWordRight.fillAmount = TotalShow == 0 ? 0 : (float)RightShow / TotalShow;
             tProgress1.text="本课单词总计" + WordCount.ToString() + "个";
             tProgress2.text="已有" + WordComplete.ToString() + "个单词进入下阶段";
             tProgress3.text = "学习进度" + WordComplete.ToString() + " / " + WordCount.ToString();
 
-            float tFillRate = (float)WordComplete / (float)WordCount;
-            iProgress.fillAmount = tFillRate;
+            iProgress.fillAmount = (float)WordComplete / WordCount;
 
             ShowMemWin = 1;
             pMenuCover.SetActive(true);   
@@ -2324,16 +2322,14 @@ public class study : MonoBehaviour
             }
             tWordRight1.text = "本单词出现" + TotalShow.ToString() + "次";
             tWordRight2.text = "正确" + RightShow.ToString() + "次";
-            float tFillWordRate = TotalShow == 0 ? 0 : (float)RightShow / (float)TotalShow;
-            iWordRight.fillAmount = tFillWordRate;
+            iWordRight.fillAmount = TotalShow == 0 ? 0 : (float)RightShow / TotalShow;
 
             tProgress1.text = "本课单词总计" + WordCount.ToString() + "个";
             tProgress2.text = "已有" + WordComplete.ToString() + "个单词进入下阶段";
             tProgress3.text = "学习进度" + WordComplete.ToString() + " / " + WordCount.ToString();
 
             
-            float tFillRate = (float)WordComplete / (float)WordCount;
-            iProgress.fillAmount = tFillRate;
+            iProgress.fillAmount = (float)WordComplete / WordCount;
 
             ShowMemWin = 1;
             pMemCover.SetActive(true);
@@ -2347,7 +2343,7 @@ public class study : MonoBehaviour
 
     void AddItemToMem(int index, AppData.Mnemonic mem)
     {
-        GameObject memlist = default(GameObject);
+        GameObject memlist;
         if (mem.MemType == 7)
         {
             memlist = Instantiate(Resources.Load("MemItemNew")) as GameObject;
@@ -2474,8 +2470,7 @@ public class study : MonoBehaviour
         Global.Log("OnMemClick");
         if (SelectMemId != 0)
         {
-            AppData.Mnemonic mySelectMem = MemNList[SelectMemIndexInList];
-            SaveMemToWord(mySelectMem.Id);
+            SaveMemToWord(MemNList[SelectMemIndexInList].Id);
         }
 
         ShowMemWin = 0;
@@ -3102,8 +3097,7 @@ public class study : MonoBehaviour
                 di.Divide = divideStr.Replace(",", "");
             }
 
-            int tmpCount = DivideList.Count;
-            string tmpStr = tmpCount.ToString() + ": ";
+            string tmpStr = DivideList.Count.ToString() + ": ";
             foreach (DivideInfo di in DivideList)
             {
                 tmpStr += di.Divide;
