@@ -172,25 +172,25 @@ public class exam : MonoBehaviour
         // The ratio of right to total drives both the displayed percentage and the bar fill. For
         // example, 18 right of 30 gives 0.6, shown as 60 and drawn with the green pair because 0.6
         // is not below 0.6.
-        float itmp = (float)right / number;
-        double dzs = System.Math.Round(itmp * 100, 0);
-        go.GetComponentsInChildren<Text>()[2].text = dzs.ToString();
+        float rate = (float)right / number;
+        double score = System.Math.Round(rate * 100, 0);
+        go.GetComponentsInChildren<Text>()[2].text = score.ToString();
 
         // Colour bands are checked from the lowest up: below 0.3, below 0.6, below 0.8, then all
         // the rest. Each band sets a light background on image 1 and a strong bar colour on image
         // 2.
-        if (itmp < 0.3f)
+        if (rate < 0.3f)
         {
             go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[1].color = new Color(255f / 255f, 192f / 255f, 199f / 255f);
             go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[2].color = new Color(223f / 255f, 80f / 255f, 96f / 255f);
         }
-        else if (itmp < 0.6f)
+        else if (rate < 0.6f)
         {
             go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[1].color = new Color(255f / 255, 236f / 255, 199f / 255);
             go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[2].color = new Color(253f / 255, 179f / 255, 42f / 255);
 
         }
-        else if (itmp < 0.8f)
+        else if (rate < 0.8f)
         {
             go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[1].color = new Color(205f / 255, 236f / 255, 204f / 255);
             go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[2].color = new Color(117f / 255, 191f / 255, 114f / 255);
@@ -202,7 +202,7 @@ public class exam : MonoBehaviour
             go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[2].color = new Color(45f / 255, 182f / 255, 1);
 
         }
-        go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[2].fillAmount = itmp;
+        go.GetComponentsInChildren<ProceduralImage.ProceduralImage>()[2].fillAmount = rate;
         // The false argument keeps the prefab's local layout values when it is parented under the
         // scroll content, instead of preserving its world position.
         go.GetComponent<RectTransform>().SetParent(vRecord.transform.GetComponent<RectTransform>(), false);
@@ -512,16 +512,16 @@ public class exam : MonoBehaviour
 
         foreach (AppData.BookTestInfo item in BookRecordList)
         {
-            double dzs = ((double)(item.word_right + item.explain_right + item.listen_right) / (item.word_num + item.explain_num + item.listen_num)) * 100;
-            dzs = System.Math.Round(dzs, 0);
+            double score = ((double)(item.word_right + item.explain_right + item.listen_right) / (item.word_num + item.explain_num + item.listen_num)) * 100;
+            score = System.Math.Round(score, 0);
             // test_id 0 is shown as the first test. The record whose test_id equals Count - 1 is
             // shown as the latest, and it overwrites the permission text set above.
             if (item.test_id == 0)
             {
-                tBook1.text = "首次测试 " + item.test_time.ToString("yyyy-MM-dd") +" 分数 "+ dzs.ToString();
+                tBook1.text = "首次测试 " + item.test_time.ToString("yyyy-MM-dd") +" 分数 "+ score.ToString();
             }else if(item.test_id == BookRecordList.Count - 1)
             {
-                tBook2.text = "最新测试 " + item.test_time.ToString("yyyy-MM-dd") + " 分数 " + dzs.ToString();
+                tBook2.text = "最新测试 " + item.test_time.ToString("yyyy-MM-dd") + " 分数 " + score.ToString();
             }
         }
     }
@@ -818,17 +818,17 @@ public class exam : MonoBehaviour
 
         foreach (AppData.LessonTestInfo item in LessonRecordList)
         {
-            double dzs = ((double)(item.word_right + item.explain_right + item.listen_right) / (item.word_num + item.explain_num + item.listen_num)) * 100;
-            dzs = System.Math.Round(dzs, 0);
+            double score = ((double)(item.word_right + item.explain_right + item.listen_right) / (item.word_num + item.explain_num + item.listen_num)) * 100;
+            score = System.Math.Round(score, 0);
             // First and latest lines follow the same test_id rules as the book tab. There is no
             // permission limit on lesson tests.
             if (item.test_id == 0)
             {
-                tLesson1.text = "首次测试 " + item.test_time.ToString("yyyy-MM-dd") + " 分数 " + dzs.ToString();
+                tLesson1.text = "首次测试 " + item.test_time.ToString("yyyy-MM-dd") + " 分数 " + score.ToString();
             }
             else if (item.test_id == LessonRecordList.Count - 1)
             {
-                tLesson2.text = "最新测试 " + item.test_time.ToString("yyyy-MM-dd") + " 分数 " + dzs.ToString();
+                tLesson2.text = "最新测试 " + item.test_time.ToString("yyyy-MM-dd") + " 分数 " + score.ToString();
             }
         }
 

@@ -727,7 +727,7 @@ public class study : MonoBehaviour
 
             JSONNode node = JSON.Parse(www.text.Trim());
 
-            int accept_nick = node["error"].AsInt;
+            int result = node["error"].AsInt;
         }
     }
 
@@ -1945,18 +1945,18 @@ public class study : MonoBehaviour
                 {
                     AndroidNativeAudio.play(KeySoundFileId, 1f, -1f, 1, 0, 1f);
                 }
-                // log counts every blank in the scan, so it ends as the number of blanks there
-                // were before this key. Only the first blank, the one where log becomes 1, takes
-                // the letter.
-                int log = 0;
+                // blankNum counts every blank in the scan, so it ends as the number of blanks
+                // there were before this key. Only the first blank, the one where blankNum becomes
+                // 1, takes the letter.
+                int blankNum = 0;
 
                 currentIndexOfSen = 0;
                 while (currentIndexOfSen < tWord.text.Length)
                 {
                     if (tWord.text[currentIndexOfSen] == '_')
                     {
-                        log++;
-                        if (log == 1)
+                        blankNum++;
+                        if (blankNum == 1)
                         {
                             tWord.text = tWord.text.Substring(0, currentIndexOfSen) + ((char)ki).ToString() + tWord.text.Substring(currentIndexOfSen + 1, tWord.text.Length - currentIndexOfSen - 1);
                         }
@@ -1964,10 +1964,10 @@ public class study : MonoBehaviour
                     currentIndexOfSen++;
                 }
 
-                // log == 1 means this letter filled the last blank, so the answer is checked only
-                // once the pattern is complete. Typed letters are always lower case and the
+                // blankNum == 1 means this letter filled the last blank, so the answer is checked
+                // only once the pattern is complete. Typed letters are always lower case and the
                 // compare ignores case, so "Paris" is matched by typing "paris".
-                if (log == 1)
+                if (blankNum == 1)
                 {
                     if (tWord.text.ToLower() == originContent.ToLower())
                     {
@@ -2065,14 +2065,14 @@ public class study : MonoBehaviour
 
     void OnMenu()
     {
-        float TimeTime = 0.9f;
+        float moveTime = 0.9f;
 
         // Closing slides the menu to -1078, and ShowMemWin is cleared only in CompleteMenu when
         // the slide ends. Opening slides it to -130 and blocks input at once.
         if (isMenuUp == 1)
         {
             iTween.ValueTo(dMenu.GetComponent<RectTransform>().gameObject, iTween.Hash("from", new Vector2(dMenu.GetComponent<RectTransform>().anchoredPosition.x, -130f),
-                "to", new Vector2(dMenu.GetComponent<RectTransform>().anchoredPosition.x, -1078), "time", TimeTime, "onupdatetarget", this.gameObject, "onupdate", "MenuMove",
+                "to", new Vector2(dMenu.GetComponent<RectTransform>().anchoredPosition.x, -1078), "time", moveTime, "onupdatetarget", this.gameObject, "onupdate", "MenuMove",
                 "easetype", "easeInOutQuint", "oncomplete", "CompleteMenu", "oncompletetarget", this.gameObject));
             isMenuUp = 0;
             tMenu.text = "i";
@@ -2107,7 +2107,7 @@ public class study : MonoBehaviour
             ShowMemWin = 1;
             pMenuCover.SetActive(true);   
             iTween.ValueTo(dMenu.GetComponent<RectTransform>().gameObject, iTween.Hash("from", new Vector2(dMenu.GetComponent<RectTransform>().anchoredPosition.x, -1078), "to", 
-                new Vector2(dMenu.GetComponent<RectTransform>().anchoredPosition.x, -130), "time", TimeTime, "onupdatetarget",
+                new Vector2(dMenu.GetComponent<RectTransform>().anchoredPosition.x, -130), "time", moveTime, "onupdatetarget",
                 this.gameObject, "onupdate", "MenuMove", "easetype", "easeInOutQuint"));
             isMenuUp = 1;
             tMenu.text = "x";
@@ -2184,24 +2184,24 @@ public class study : MonoBehaviour
             }
         }
 
-        int x = 0;
+        int hasMyMem = 0;
         MemPanelHeight = 0;
         MemPanelPosition = 0;
 
         if (AppData.CurrentWord.UseMemId != 0)
         {
-            int b = 0;
+            int found = 0;
             for (int i = 0; i < AppData.CurrentWord.MemList.Count; i++)
             {
                 if (AppData.CurrentWord.MemList[i].Id == AppData.CurrentWord.UseMemId)
                 {
                     MemNList.Add(AppData.CurrentWord.MemList[i]);
-                    b = 1;
+                    found = 1;
                     break;
                 }
             }
             // A chosen id that is no longer in the list reverts to 0.
-            if (b == 0)
+            if (found == 0)
             {
                 AppData.CurrentWord.UseMemId = 0;
             }
@@ -2224,8 +2224,8 @@ public class study : MonoBehaviour
                 {
                     MemNList.Add(AppData.CurrentWord.MemList[i]);
                 }
-                // x = 1 records that the user already has an entry, so no add item is shown.
-                x = 1;
+                // hasMyMem = 1 records that the user already has an entry, so no add item is shown.
+                hasMyMem = 1;
                 break;
             }
         }
@@ -2248,16 +2248,16 @@ public class study : MonoBehaviour
             AddItemToMem(i, MemNList[i]);
         }
 
-        if (x != 1)
+        if (hasMyMem != 1)
         {
             //AddMemU
-            GameObject memlist = Instantiate(Resources.Load("MemItemAdd")) as GameObject;
+            GameObject memItem = Instantiate(Resources.Load("MemItemAdd")) as GameObject;
             // Height grows by 450 per item, 700 per type-7 item and 270 for the add item. Three
             // plain items plus the add item give 1620.
             MemPanelHeight += 270;
-            memlist.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, MemPanelPosition);
-            memlist.GetComponent<RectTransform>().SetParent(vMem.transform.GetComponent<RectTransform>(), false);
-            memlist.GetComponentsInChildren<Button>()[0].onClick.AddListener(OnMemUClick);
+            memItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, MemPanelPosition);
+            memItem.GetComponent<RectTransform>().SetParent(vMem.transform.GetComponent<RectTransform>(), false);
+            memItem.GetComponentsInChildren<Button>()[0].onClick.AddListener(OnMemUClick);
         }
         vMem.GetComponent<RectTransform>().sizeDelta = new Vector2(vMem.GetComponent<RectTransform>().sizeDelta.x, MemPanelHeight);
 
@@ -2293,10 +2293,10 @@ public class study : MonoBehaviour
     {
         // Banks the elapsed study seconds before the panel moves.
         OnClick("mem");
-        float TimeTime = 0.9f;
+        float moveTime = 0.9f;
         if (isMemUp == 1)
         {
-            iTween.ValueTo(dMem.GetComponent<RectTransform>().gameObject, iTween.Hash("from", new Vector2(0, 0), "to", new Vector2(0, -1290), "time", TimeTime, "onupdatetarget",
+            iTween.ValueTo(dMem.GetComponent<RectTransform>().gameObject, iTween.Hash("from", new Vector2(0, 0), "to", new Vector2(0, -1290), "time", moveTime, "onupdatetarget",
                 this.gameObject, "onupdate", "MoveGuiElement", "easetype", "easeInOutQuint", "oncomplete", "CompleteAnima", "oncompletetarget", this.gameObject));
             isMemUp = 0;
             iMem.overrideSprite = Resources.Load<Sprite>("ui/bInfo0");
@@ -2334,7 +2334,7 @@ public class study : MonoBehaviour
             ShowMemWin = 1;
             pMemCover.SetActive(true);
             bMenu.gameObject.SetActive(false);
-            iTween.ValueTo(dMem.GetComponent<RectTransform>().gameObject, iTween.Hash("from", new Vector2(0, -1290), "to", new Vector2(0, 0), "time", TimeTime, "onupdatetarget",
+            iTween.ValueTo(dMem.GetComponent<RectTransform>().gameObject, iTween.Hash("from", new Vector2(0, -1290), "to", new Vector2(0, 0), "time", moveTime, "onupdatetarget",
                 this.gameObject, "onupdate", "MoveGuiElement", "easetype", "easeInOutQuint"));
             isMemUp = 1;
             iMem.overrideSprite = Resources.Load<Sprite>("ui/bInfo1");
@@ -2343,17 +2343,17 @@ public class study : MonoBehaviour
 
     void AddItemToMem(int index, AppData.Mnemonic mem)
     {
-        GameObject memlist;
+        GameObject memItem;
         if (mem.MemType == 7)
         {
-            memlist = Instantiate(Resources.Load("MemItemNew")) as GameObject;
+            memItem = Instantiate(Resources.Load("MemItemNew")) as GameObject;
         }
         else
         {
-            memlist = Instantiate(Resources.Load("MemItem")) as GameObject;
+            memItem = Instantiate(Resources.Load("MemItem")) as GameObject;
         }
 
-        Text[] texts = memlist.GetComponentsInChildren<Text>();
+        Text[] texts = memItem.GetComponentsInChildren<Text>();
         if (mem.MemType == 5)
         {
             if (mem.UserId == Global.User.UserId)
@@ -2361,16 +2361,16 @@ public class study : MonoBehaviour
                 texts[0].text = "您的助记法";
                 texts[1].text = "采纳数: " + mem.Used.ToString();
                 texts[2].text = mem.Context;
-                memlist.GetComponentsInChildren<ProceduralImage>()[2].gameObject.SetActive(false);
-                memlist.GetComponentsInChildren<Button>()[0].onClick.AddListener(OnMemUClick);
+                memItem.GetComponentsInChildren<ProceduralImage>()[2].gameObject.SetActive(false);
+                memItem.GetComponentsInChildren<Button>()[0].onClick.AddListener(OnMemUClick);
             }
             else
             {
                 texts[0].text = "贡献者:" + mem.UserName;
                 texts[1].text = "采纳数: " + mem.Used.ToString();
                 texts[2].text = mem.Context;
-                memlist.GetComponentsInChildren<ProceduralImage>()[2].gameObject.SetActive(false);
-                memlist.GetComponentsInChildren<Button>()[0].gameObject.SetActive(false);
+                memItem.GetComponentsInChildren<ProceduralImage>()[2].gameObject.SetActive(false);
+                memItem.GetComponentsInChildren<Button>()[0].gameObject.SetActive(false);
             }
         }
         else
@@ -2410,22 +2410,22 @@ public class study : MonoBehaviour
                 string[] Ms = Group[2].Split(new string[1] { "//" }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < Cs.Length; i++)
                 {
-                    GameObject memlistpart = Instantiate(Resources.Load("MemItemPart")) as GameObject;
-                    memlistpart.GetComponentsInChildren<Text>()[0].text = Cs[i];
-                    memlistpart.GetComponentsInChildren<Text>()[1].text = Qs[i];
-                    memlistpart.GetComponentsInChildren<Text>()[2].text = Ms[i];
+                    GameObject memItemPart = Instantiate(Resources.Load("MemItemPart")) as GameObject;
+                    memItemPart.GetComponentsInChildren<Text>()[0].text = Cs[i];
+                    memItemPart.GetComponentsInChildren<Text>()[1].text = Qs[i];
+                    memItemPart.GetComponentsInChildren<Text>()[2].text = Ms[i];
                     // Rows are placed under the prefab's thirteenth RectTransform in hierarchy
                     // order.
-                    memlistpart.GetComponent<RectTransform>().SetParent(memlist.GetComponentsInChildren<RectTransform>()[12], false);
+                    memItemPart.GetComponent<RectTransform>().SetParent(memItem.GetComponentsInChildren<RectTransform>()[12], false);
                 }
                 texts[2].text = Group[3];
-                memlist.GetComponentsInChildren<ProceduralImage>()[2].gameObject.SetActive(false);
+                memItem.GetComponentsInChildren<ProceduralImage>()[2].gameObject.SetActive(false);
                 
             }
-            memlist.GetComponentsInChildren<Button>()[0].gameObject.SetActive(false);
+            memItem.GetComponentsInChildren<Button>()[0].gameObject.SetActive(false);
         }
 
-        memlist.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, MemPanelPosition);
+        memItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, MemPanelPosition);
         if (mem.MemType == 7)
         {
             // Each item is placed at the running position, which then moves down by the item's
@@ -2439,8 +2439,8 @@ public class study : MonoBehaviour
             MemPanelHeight += 450;
         }
 
-        memlist.GetComponent<RectTransform>().SetParent(vMem.transform.GetComponent<RectTransform>(), false);
-        Toggle toItem = memlist.GetComponent<Toggle>();
+        memItem.GetComponent<RectTransform>().SetParent(vMem.transform.GetComponent<RectTransform>(), false);
+        Toggle toItem = memItem.GetComponent<Toggle>();
         if (index == 0)
         {
             toItem.isOn = true;
@@ -2888,7 +2888,7 @@ public class study : MonoBehaviour
     IEnumerator PostMem()
     {
         AppData.Mnemonic tmpMem = AppData.FindMemPostByCurrentUser();
-        int tSendMail = 0;
+        int tNeedSend = 0;
         if (tmpMem == null)
         {
             tmpMem=new AppData.Mnemonic();
@@ -2902,7 +2902,7 @@ public class study : MonoBehaviour
             tmpMem.UserName = Global.User.UserName;
             tmpMem.NickName = Global.User.NickName;
             AppData.CurrentWord.MemList.Add(tmpMem);
-            tSendMail = 1;
+            tNeedSend = 1;
         }
         else
         {
@@ -2910,10 +2910,10 @@ public class study : MonoBehaviour
             {
                 tmpMem.Context = iMemU.text;
                 tmpMem.IsShared = toMemU.isOn;
-                tSendMail = 1;
+                tNeedSend = 1;
             }
         }
-        if (tSendMail == 1)
+        if (tNeedSend == 1)
         {
             int tIsShared = 0;
             if (tmpMem.IsShared)
@@ -3221,25 +3221,25 @@ public class study : MonoBehaviour
         Card.name = name;
 
         float AddPos = 0;
-        float Char0Pos=0;
+        float IpaStartPos=0;
         for (int i = 0; i < word.Length; i++)
         {
-            int isSingleSlash = 0;
+            int isSingleLine = 0;
             foreach (int ss in di.SingleLine)
             {
                 if (ss == i)
                 {
-                    isSingleSlash = 1;
+                    isSingleLine = 1;
                     break;
                 }
             }
 
-            int isDoubleSlash = 0;
+            int isDoubleLine = 0;
             foreach (int ss in di.DoubleLine)
             {
                 if (ss == i)
                 {
-                    isDoubleSlash = 1;
+                    isDoubleLine = 1;
                     break;
                 }
             }
@@ -3247,11 +3247,11 @@ public class study : MonoBehaviour
             Text text = null;
             if (i >= di.IpaStart && i <= di.IpaEnd)
             {
-                if (isSingleSlash == 1)
+                if (isSingleLine == 1)
                 {
                     text = Instantiate(Resources.Load<Text>("StudyIpaCharSingleLine"));
                 }
-                else if (isDoubleSlash == 1)
+                else if (isDoubleLine == 1)
                 {
                     text = Instantiate(Resources.Load<Text>("StudyIpaCharDoubleLine"));
                 }
@@ -3263,11 +3263,11 @@ public class study : MonoBehaviour
             }
             else
             {
-                if (isSingleSlash == 1)
+                if (isSingleLine == 1)
                 {
                     text= Instantiate(Resources.Load<Text>("StudyCharSingleLine"));
                 }
-                else if (isDoubleSlash == 1)
+                else if (isDoubleLine == 1)
                 {
                     text = Instantiate(Resources.Load<Text>("StudyCharDoubleLine"));
                 }
@@ -3283,7 +3283,7 @@ public class study : MonoBehaviour
             text.GetComponent<RectTransform>().SetParent(Card.transform.GetComponent<RectTransform>(), false);
             if (i == di.IpaStart)
             {
-                Char0Pos = AddPos;
+                IpaStartPos = AddPos;
             }
             AddPos += textWidth;
         }
@@ -3294,7 +3294,7 @@ public class study : MonoBehaviour
             float textWidth = ipaText.GetComponent<Text>().preferredWidth + 2;
             ipaText.GetComponent<RectTransform>().sizeDelta = new Vector2(textWidth, 100);
             // The IPA label sits 30 units up, starting at the x of the first IPA letter.
-            ipaText.GetComponent<RectTransform>().anchoredPosition = new Vector2(Char0Pos, 30);
+            ipaText.GetComponent<RectTransform>().anchoredPosition = new Vector2(IpaStartPos, 30);
             ipaText.GetComponent<RectTransform>().SetParent(Card.transform.GetComponent<RectTransform>(), false);
         }
         Card.GetComponent<RectTransform>().sizeDelta = new Vector2(AddPos, 0);
@@ -3469,22 +3469,22 @@ public class study : MonoBehaviour
         float AddPos = 0;
         for (int i = 0; i < word.Length; i++)
         {
-            int isSingleSlash = 0;
+            int isSingleLine = 0;
             foreach (int ss in di.SingleLine)
             {
                 if (ss == i)
                 {
-                    isSingleSlash = 1;
+                    isSingleLine = 1;
                     break;
                 }
             }
 
-            int isDoubleSlash = 0;
+            int isDoubleLine = 0;
             foreach (int ss in di.DoubleLine)
             {
                 if (ss == i)
                 {
-                    isDoubleSlash = 1;
+                    isDoubleLine = 1;
                     break;
                 }
             }
@@ -3492,11 +3492,11 @@ public class study : MonoBehaviour
             Text text = null;
             if (i >= di.IpaStart && i <= di.IpaEnd)
             {
-                if (isSingleSlash == 1)
+                if (isSingleLine == 1)
                 {
                     text = Instantiate(Resources.Load<Text>("StudyIpaCharSingleLine"));
                 }
-                else if (isDoubleSlash == 1)
+                else if (isDoubleLine == 1)
                 {
                     text = Instantiate(Resources.Load<Text>("StudyIpaCharDoubleLine"));
                 }
@@ -3508,11 +3508,11 @@ public class study : MonoBehaviour
             }
             else
             {
-                if (isSingleSlash == 1)
+                if (isSingleLine == 1)
                 {
                     text = Instantiate(Resources.Load<Text>("StudyCharSingleLine"));
                 }
-                else if (isDoubleSlash == 1)
+                else if (isDoubleLine == 1)
                 {
                     text = Instantiate(Resources.Load<Text>("StudyCharDoubleLine"));
                 }
@@ -3541,15 +3541,15 @@ public class study : MonoBehaviour
     /// </summary>
     int CheckSenBracket(string sen)
     {
-        int tmpS = 0;
+        int left = 0;
         for (int i = 0; i < sen.Length; i++)
         {
             char c = sen[i];
             if (c == '[')
             {
-                if (tmpS == 0)
+                if (left == 0)
                 {
-                    tmpS = 1;
+                    left = 1;
                 }
                 else
                 {
@@ -3559,9 +3559,9 @@ public class study : MonoBehaviour
 
             if (c == ']')
             {
-                if (tmpS == 1)
+                if (left == 1)
                 {
-                    tmpS = 0;
+                    left = 0;
                 }
                 else
                 {
@@ -3569,7 +3569,7 @@ public class study : MonoBehaviour
                 }
             }
         }
-        if (tmpS == 1)
+        if (left == 1)
         {
             return -3;
         }
