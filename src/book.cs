@@ -283,8 +283,8 @@ public class book : MonoBehaviour {
     private void SetBlueBorder(Button tmpb)
     {
         tmpb.GetComponentInChildren<UnityEngine.UI.ProceduralImage.ProceduralImage>().BorderWidth = 2f;
-        tmpb.GetComponentInChildren<UnityEngine.UI.ProceduralImage.ProceduralImage>().color = new Color(52f / 255f, 122f / 255f, 240f / 255f, 1.0f);
-        tmpb.GetComponentInChildren<Text>().color = new Color(52f / 255f, 122f / 255f, 240f / 255f, 1.0f);
+        tmpb.GetComponentInChildren<UnityEngine.UI.ProceduralImage.ProceduralImage>().color = Global.ColorButtonBlue;
+        tmpb.GetComponentInChildren<Text>().color = Global.ColorButtonBlue;
         tmpb.interactable = true;
     }
     /// <summary>
@@ -369,7 +369,7 @@ public class book : MonoBehaviour {
     private void SetBlue(Button tmpb)
     {
         tmpb.GetComponentInChildren<UnityEngine.UI.ProceduralImage.ProceduralImage>().BorderWidth = 0;
-        tmpb.GetComponentInChildren<UnityEngine.UI.ProceduralImage.ProceduralImage>().color = new Color(52f / 255f, 122f / 255f, 240f / 255f, 1.0f);
+        tmpb.GetComponentInChildren<UnityEngine.UI.ProceduralImage.ProceduralImage>().color = Global.ColorButtonBlue;
         tmpb.GetComponentInChildren<Text>().color = new Color(255f / 255f, 255f / 255f, 255f / 255f, 1.0f);
         tmpb.interactable = true;
     }

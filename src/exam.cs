@@ -306,14 +306,14 @@ public class exam : MonoBehaviour
     private void SetBlueBorder(Button tmpb)
     {
         tmpb.GetComponentInChildren<ProceduralImage.ProceduralImage>().BorderWidth = 2;
-        tmpb.GetComponentInChildren<ProceduralImage.ProceduralImage>().color = new Color(52f / 255f, 122f / 255f, 240f / 255f);
-        tmpb.GetComponentInChildren<Text>().color = new Color(52f / 255f, 122f / 255f, 240f / 255f);
+        tmpb.GetComponentInChildren<ProceduralImage.ProceduralImage>().color = Global.ColorButtonBlue;
+        tmpb.GetComponentInChildren<Text>().color = Global.ColorButtonBlue;
         tmpb.interactable = true;
     }
     private void SetBlue(Button tmpb)
     {
         tmpb.GetComponentInChildren<ProceduralImage.ProceduralImage>().BorderWidth = 0;
-        tmpb.GetComponentInChildren<ProceduralImage.ProceduralImage>().color = new Color(52f / 255f, 122f / 255f, 240f / 255f);
+        tmpb.GetComponentInChildren<ProceduralImage.ProceduralImage>().color = Global.ColorButtonBlue;
         tmpb.GetComponentInChildren<Text>().color = new Color(255f / 255f, 255f / 255f, 255f / 255f);
         tmpb.interactable = true;
     }
